@@ -115,6 +115,20 @@ namespace Snakes.ImageHandling
       *pixelPtr = num;
     }
 
+    /// <summary>
+    /// Sets every pixel of the locked data to the value, row padding included: 0 clears every bit,
+    /// 1 sets every bit.
+    /// </summary>
+    public unsafe void Clear(int value)
+    {
+      byte fill = (byte)(value == 0 ? 0 : 255);
+      int count = binaryBitmapData.Stride * bitmap.Height;
+      GC.KeepAlive(this);
+
+      for(int i = 0; i < count; ++i)
+        pixels[i] = fill;
+    }
+
 
     /// <summary>
     /// Sets the outermost rows and columns; the morphology passes and the contour scan never
