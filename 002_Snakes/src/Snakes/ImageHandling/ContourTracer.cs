@@ -140,6 +140,51 @@ namespace Snakes.ImageHandling
       TraceContour(start, l);
     }
 
+    /// <summary>
+    /// Follows the boundary from the start pixel and lists each contour pixel in tracing order,
+    /// until the trace leaves the start pixel for the same successor again. The start is listed
+    /// once; a pixel without foreground 4-neighbours is a contour of one point.
+    /// </summary>
+    private void TraceContour(DirectionalPoint start, ArrayList l)
+    {
+      DirectionalPoint dp = new DirectionalPoint();
+      Point previous, successor;
+
+      dp.Pixel = start.Pixel;
+      dp.Delta = start.Delta;
+      successor = start.Pixel;
+
+      while(true)
+      {
+        l.Add(dp.Pixel);
+        visitedRegion.SetBit(dp.Pixel.X, dp.Pixel.Y);
+        previous = dp.Pixel;
+
+        // At a dead end FindSuccessor leaves the point where it is, heading for the one direction
+        // not yet tried, so a second search turns the trace back; a lone pixel stays.
+        FindSuccessor(dp);
+        if(dp.Pixel == previous)
+          FindSuccessor(dp);
+        if(dp.Pixel == previous)
+          break;
+
+        if(successor == start.Pixel)
+          successor = dp.Pixel;
+        else if(previous == start.Pixel && dp.Pixel == successor)
+        {
+          // Back at the start and heading for the same successor: the start is listed already.
+          l.RemoveAt(l.Count - 1);
+          break;
+        }
+
+        // The next search begins one direction counter-clockwise of the move, so the trace keeps
+        // to the boundary.
+        dp.Delta = (dp.Delta + 3) % 4;
+      }
+
+      GC.KeepAlive(this);
+    }
+
 
     /// <summary>
     /// Tries at most three of the four directions, turning clockwise in image coordinates. Each
