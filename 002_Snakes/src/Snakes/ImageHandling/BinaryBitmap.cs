@@ -280,7 +280,7 @@ namespace Snakes.ImageHandling
       GC.KeepAlive(this);
 
       widthBits = internalWidthBits;
-      widthBytes = widthBits >> 3;
+      widthBytes = width >> 3;
       // Number of pixels in the last byte of a row that is not a whole byte of real pixels.
       remainderBits = width - widthBits & 7;
 
