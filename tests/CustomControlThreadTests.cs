@@ -17,7 +17,7 @@ namespace Snakes.Tests
     {
       public int Executions;
       public Thread Worker;
-      public List<string> Events = new List<string>();
+      public List<string> Reports = new List<string>();
       public List<int> EventThreads = new List<int>();
 
       public CountingThread() : base("Counting")
@@ -29,7 +29,7 @@ namespace Snakes.Tests
 
       private void Record(string name)
       {
-        Events.Add(name);
+        Reports.Add(name);
         EventThreads.Add(Thread.CurrentThread.ManagedThreadId);
       }
 
@@ -62,7 +62,7 @@ namespace Snakes.Tests
         form.Show();
         test(thread);
         // The worker is idle once it has reported that it stopped, so closing the form joins it.
-        Pump(() => thread.Events.Contains("stopped"));
+        Pump(() => thread.Reports.Contains("stopped"));
       }
     }
 
@@ -73,10 +73,10 @@ namespace Snakes.Tests
       Run(thread =>
       {
         thread.StartExecution();
-        Pump(() => thread.Events.Contains("stopped"));
+        Pump(() => thread.Reports.Contains("stopped"));
 
         Assert.Equal(1, thread.Executions);
-        Assert.Equal(new string[] { "started", "complete", "stopped" }, thread.Events);
+        Assert.Equal(new string[] { "started", "complete", "stopped" }, thread.Reports);
         Assert.All(thread.EventThreads, id => Assert.Equal(Thread.CurrentThread.ManagedThreadId, id));
         Assert.NotEqual(Thread.CurrentThread, thread.Worker);
         Assert.True(thread.IdleEvent.WaitOne(0));
@@ -92,14 +92,14 @@ namespace Snakes.Tests
         thread.StartExecution();
         Pump(() => thread.Executions >= 3);
         thread.StopExecution();
-        Pump(() => thread.Events.Contains("stopped"));
+        Pump(() => thread.Reports.Contains("stopped"));
 
         int executions = thread.Executions;
         Thread.Sleep(50);
         Assert.Equal(executions, thread.Executions);
-        Assert.Equal(executions + 2, thread.Events.Count);
-        Assert.Equal("started", thread.Events[0]);
-        Assert.Equal("stopped", thread.Events[executions + 1]);
+        Assert.Equal(executions + 2, thread.Reports.Count);
+        Assert.Equal("started", thread.Reports[0]);
+        Assert.Equal("stopped", thread.Reports[executions + 1]);
       });
     }
 
@@ -110,10 +110,10 @@ namespace Snakes.Tests
       {
         thread.StopExecution();
         thread.StartExecution();
-        Pump(() => thread.Events.Contains("stopped"));
+        Pump(() => thread.Reports.Contains("stopped"));
 
         Assert.Equal(0, thread.Executions);
-        Assert.Equal(new string[] { "started", "stopped" }, thread.Events);
+        Assert.Equal(new string[] { "started", "stopped" }, thread.Reports);
       });
     }
 
