@@ -168,11 +168,12 @@ namespace Snakes.ImageHandling
         if(dp.Pixel == previous)
           break;
 
+        // The first move names the successor; taking it from the start again ends the trace.
         if(successor == start.Pixel)
           successor = dp.Pixel;
         else if(previous == start.Pixel && dp.Pixel == successor)
         {
-          // Back at the start and heading for the same successor: the start is listed already.
+          // The start pixel was just listed a second time.
           l.RemoveAt(l.Count - 1);
           break;
         }
