@@ -9,17 +9,19 @@ namespace Snakes.Tests
   public class BinaryBitmapTests
   {
     /// <summary>
-    /// A bitmap with a bit set for each '#' of the rows.
+    /// A bitmap with a bit set for each '#' of the rows; the row padding is cleared (0) or set (1).
     /// </summary>
-    public static BinaryBitmap FromRows(params string[] rows)
+    public static BinaryBitmap FromRows(int padding, params string[] rows)
     {
       BinaryBitmap bitmap = new BinaryBitmap(rows[0].Length, rows.Length);
       bitmap.Lock();
-      bitmap.Clear(0);
+      bitmap.Clear(padding);
       for(int y = 0; y < rows.Length; ++y)
         for(int x = 0; x < rows[y].Length; ++x)
           if(rows[y][x] == '#')
             bitmap.SetBit(x, y);
+          else
+            bitmap.ResetBit(x, y);
       bitmap.Unlock();
       return bitmap;
     }
@@ -97,7 +99,7 @@ namespace Snakes.Tests
         ".#######........",
         "................" };
 
-      using(BinaryBitmap bitmap = FromRows(rows))
+      using(BinaryBitmap bitmap = FromRows(0, rows))
       {
         bitmap.Closing_Ones();
         bool[,] closed = Bits(bitmap);
@@ -138,17 +140,9 @@ namespace Snakes.Tests
 
         foreach(bool erode in new bool[] { true, false })
         {
-          using(BinaryBitmap bitmap = new BinaryBitmap(width, rows.Length))
+          // The row padding is set; the passes must never take it for pixels.
+          using(BinaryBitmap bitmap = FromRows(1, rows))
           {
-            // The row padding is set too; the passes must never take it for pixels.
-            bitmap.Lock();
-            bitmap.Clear(1);
-            for(int y = 0; y < rows.Length; ++y)
-              for(int x = 0; x < width; ++x)
-                if(rows[y][x] != '#')
-                  bitmap.ResetBit(x, y);
-            bitmap.Unlock();
-
             if(erode)
               bitmap.Erode_Ones();
             else

@@ -11,7 +11,7 @@ namespace Snakes.Tests
     private static ContourTracer Trace(params string[] rows)
     {
       ContourTracer tracer = new ContourTracer();
-      tracer.AssignBitmap(BinaryBitmapTests.FromRows(rows));
+      tracer.AssignBitmap(BinaryBitmapTests.FromRows(0, rows));
       tracer.FindContours();
       return tracer;
     }
