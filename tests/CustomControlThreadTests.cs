@@ -130,5 +130,29 @@ namespace Snakes.Tests
       Assert.True(disposed.IsDisposed);
       Assert.False(disposed.Worker.IsAlive);
     }
+
+    [Fact]
+    public void DisposeEndsAContinousRunThatWasNeverStopped()
+    {
+      bool stopNeeded = false;
+      ManualResetEvent disposeReturned = new ManualResetEvent(false);
+      CountingThread thread = new CountingThread();
+      thread.RunMode = CustomControlThread.RunModeType.Continously;
+      thread.NotificationMode = CustomControlThread.NotificationModeType.Asynchronous;
+      using(Form form = new Form())
+      {
+        form.Controls.Add(thread);
+        form.Show();
+        thread.StartExecution();
+        Pump(() => thread.Executions >= 3);
+        // Releases a worker that the kill signal did not end, so that the test fails and does not hang.
+        new Thread(() => { if(!disposeReturned.WaitOne(5000)) { stopNeeded = true; thread.StopExecution(); } }).Start();
+        thread.Dispose();
+        disposeReturned.Set();
+      }
+
+      Assert.False(stopNeeded);
+      Assert.False(thread.Worker.IsAlive);
+    }
   }
 }

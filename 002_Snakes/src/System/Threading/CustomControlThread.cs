@@ -162,9 +162,9 @@ namespace System.Threading
 
 
     /// <summary>
-    /// The kill signal is only checked between runs, so Join blocks until the current Execute pass
-    /// and its notifications end. With Synchronous notification, calling this from the UI thread
-    /// while the worker is inside Invoke would wait forever.
+    /// The kill signal is only checked between Execute calls, so Join blocks until the current
+    /// Execute pass and its notifications end. With Synchronous notification, calling this from the
+    /// UI thread while the worker is inside Invoke would wait forever.
     /// </summary>
     private void ShutdownThread()
     {
@@ -275,7 +275,7 @@ namespace System.Threading
               if(RunMode == RunModeType.Once)
                 threadStopEvent.Set();
             }
-            while(!threadStopEvent.WaitOne(0, false));
+            while(!threadStopEvent.WaitOne(0, false) && !threadKillEvent.WaitOne(0, false));
           }
 
           threadIdleEvent.Set();
