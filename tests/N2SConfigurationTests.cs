@@ -108,13 +108,16 @@ namespace n2s.Tests
         [Fact]
         public void KeysThatDifferFromTheirPropertyFillTheRightOne() {
             N2SConfiguration config = Load("LocalAVRPort 31001", "LocalSnakePort 31003", "NetworkPIN 1234",
-                                           "AVRSpeed 4800", "NetworkStreamTimeout 700");
+                                           "AVRSpeed 4800", "NetworkStreamTimeout 700",
+                                           "CMDsKEYSTONEDec H-", "CMDsKEYSTONEVDec V-");
 
             Assert.Equal(31001, config.LocalArduinoPort);
             Assert.Equal(31003, config.SnakeServerPort);
             Assert.Equal("1234", config.Pin);
             Assert.Equal(4800, config.AVRPortSpeed);
             Assert.Equal(700, config.StreamTimeout);
+            Assert.Equal(new List<string> { "H-" }, config.CmdsKEYSTONEHDEC);
+            Assert.Equal(new List<string> { "V-" }, config.CmdsKEYSTONEVDEC);
         }
 
         //

@@ -926,8 +926,8 @@ namespace n2s
                         CmdsFOCUSINC = lineBufferToStringList(buffer, "CMDsFocusInc", "Commands (Focus +)", CmdsFOCUSINC);
                         CmdsKEYSTONEHDEC = lineBufferToStringList(buffer, "CMDsKEYSTONEDec", "Commands (KEYSTONE H-)", CmdsKEYSTONEHDEC);
                         CmdsKEYSTONEHINC = lineBufferToStringList(buffer, "CMDsKEYSTONEInc", "Commands (KEYSTONE H+)", CmdsKEYSTONEHINC);
-                        CmdsKEYSTONEVDEC = lineBufferToStringList(buffer, "CMDsKEYSTONEDec", "Commands (KEYSTONE V-)", CmdsKEYSTONEVDEC);
-                        CmdsKEYSTONEVINC = lineBufferToStringList(buffer, "CMDsKEYSTONEInc", "Commands (KEYSTONE V+)", CmdsKEYSTONEVINC);
+                        CmdsKEYSTONEVDEC = lineBufferToStringList(buffer, "CMDsKEYSTONEVDec", "Commands (KEYSTONE V-)", CmdsKEYSTONEVDEC);
+                        CmdsKEYSTONEVINC = lineBufferToStringList(buffer, "CMDsKEYSTONEVInc", "Commands (KEYSTONE V+)", CmdsKEYSTONEVINC);
 
                         // Brennenstuhl PDU commands
                         //
