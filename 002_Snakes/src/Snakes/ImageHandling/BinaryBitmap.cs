@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
 
@@ -18,7 +17,7 @@ namespace Snakes.ImageHandling
     public Bitmap Bmp { get { return bitmap; } }
     public unsafe byte* Data
     {
-      get { IntPtr scan0 = binaryBitmapData.Scan0; void* result = scan0.ToPointer(); GC.KeepAlive(this); return (byte*)result; }
+      get { byte* result = (byte*)binaryBitmapData.Scan0.ToPointer(); GC.KeepAlive(this); return result; }
     }
     public int Stride { get { int result = binaryBitmapData.Stride; GC.KeepAlive(this); return result; } }
     public ValueType ForeGroundRectangle { get { return foreGroundRectangle; } }
@@ -26,11 +25,6 @@ namespace Snakes.ImageHandling
 
     public unsafe BinaryBitmap(int width, int height)
     {
-      bitmap = null;
-      binaryBitmapData = null;
-      internalWidthBits = 0;
-      pixels = null;
-
       bitmap = new Bitmap(width, height, PixelFormat.Format1bppIndexed);
       foreGroundRectangle = Rectangle.FromLTRB(0, 0, width, height);
 
@@ -41,9 +35,8 @@ namespace Snakes.ImageHandling
 
     private void ReleaseBitmap()
     {
-      Bitmap ownedBitmap = bitmap;
-      if (ownedBitmap != null)
-        ownedBitmap.Dispose();
+      if(bitmap != null)
+        bitmap.Dispose();
       GC.KeepAlive(this);
     }
 
@@ -69,23 +62,20 @@ namespace Snakes.ImageHandling
       *mask = (byte)(128 >> (pos & 7));
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool IsPositionValid(int x, int y)
     {
-      int num = x >= 0 && x < bitmap.Width && y >= 0 ? (y < bitmap.Height ? 1 : 0) : 0;
+      bool valid = x >= 0 && x < bitmap.Width && y >= 0 && y < bitmap.Height;
       GC.KeepAlive(this);
-      return num != 0;
+      return valid;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool CheckBit(int x, int y)
     {
       // Bit access assumes Lock has run and that rows are exactly internalWidthBits / 8 bytes
       // apart, with no bounds check; call IsPositionValid first if coordinates can leave the
       // image.
       int pos = internalWidthBits * y + x;
-      int num = (pixels[pos >> 3] & 128 >> (pos & 7)) == 0 ? 0 : 1;
-      return num != 0;
+      return (pixels[pos >> 3] & 128 >> (pos & 7)) != 0;
     }
 
     public unsafe void SetBit(int x, int y)
@@ -94,8 +84,7 @@ namespace Snakes.ImageHandling
       byte* pixelPtr = pixels + (pos >> 3);
       // Ors the pixel's mask into its byte, so neighbouring pixels that share the byte keep their
       // values.
-      byte num = (byte)(128 >> (pos & 7) | *pixelPtr);
-      *pixelPtr = num;
+      *pixelPtr = (byte)(128 >> (pos & 7) | *pixelPtr);
     }
 
     public unsafe void ResetBit(int x, int y)
@@ -103,16 +92,14 @@ namespace Snakes.ImageHandling
       int pos = internalWidthBits * y + x;
       byte* pixelPtr = pixels + (pos >> 3);
       // Clears only this pixel's bit and leaves the other seven pixels of the byte unchanged.
-      byte num = (byte)(~(128 >> (pos & 7)) & *pixelPtr);
-      *pixelPtr = num;
+      *pixelPtr = (byte)(~(128 >> (pos & 7)) & *pixelPtr);
     }
 
     public unsafe void ToggleBit(int x, int y)
     {
       int pos = internalWidthBits * y + x;
       byte* pixelPtr = pixels + (pos >> 3);
-      byte num = (byte)(128 >> (pos & 7) ^ *pixelPtr);
-      *pixelPtr = num;
+      *pixelPtr = (byte)(128 >> (pos & 7) ^ *pixelPtr);
     }
 
     /// <summary>
@@ -218,8 +205,7 @@ namespace Snakes.ImageHandling
       if(left < 0)
         left = 0;
 
-      Rectangle tmpRec = Rectangle.FromLTRB(left, top, right, bottom);
-      foreGroundRectangle = tmpRec;
+      foreGroundRectangle = Rectangle.FromLTRB(left, top, right, bottom);
       GC.KeepAlive(this);
     }
 
@@ -294,17 +280,14 @@ namespace Snakes.ImageHandling
         int inputOffset = stride * y;
 
         inputPtr = Data + inputOffset;
-        int resultStride = resultBinaryBitmap.binaryBitmapData.Stride;
-        GC.KeepAlive(resultBinaryBitmap);
-
-        outputPtr = resultBinaryBitmap.Data + resultStride * y;
+        outputPtr = resultBinaryBitmap.Data + resultBinaryBitmap.Stride * y;
         // The first byte of a row gets no First call, because it would read before the row start.
         MorphInner(inputPtr, outputPtr, stride, 1, 7);
         MorphLast(inputPtr, outputPtr, stride);
 
         // Runs over every middle byte. The first byte and the last whole byte are handled on
         // either side of this loop.
-        for(int k = widthBytes - 1 - 1; k > 0; --k)
+        for(int k = widthBytes - 2; k > 0; --k)
         {
           inputPtr = inputPtr + 1;
           outputPtr = outputPtr + 1;
@@ -345,9 +328,8 @@ namespace Snakes.ImageHandling
 
       // The old bitmap is released and the result takes its place. The result wrapper is not
       // disposed, because it now shares its Bitmap with this object.
-      Bitmap resultBitmap1;
-      if((resultBitmap1 = bitmap) != null)
-        resultBitmap1.Dispose();
+      if(bitmap != null)
+        bitmap.Dispose();
 
       bitmap = resultBinaryBitmap.bitmap;
 
@@ -447,9 +429,9 @@ namespace Snakes.ImageHandling
     /// <summary>
     /// Only the GDI+ bitmap is released; there is no finalizer path.
     /// </summary>
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual void Dispose(bool disposing)
     {
-      if(A_0)
+      if(disposing)
         ReleaseBitmap();
     }
 
@@ -460,7 +442,7 @@ namespace Snakes.ImageHandling
       GC.KeepAlive(this);
     }
 
-    private unsafe delegate void Morph_Func_Inner_Delegate(byte* A_0, byte* A_1, int A_2, int A_3, int A_4);
-    private unsafe delegate void Morph_Func_Border_Delegate(byte* A_0, byte* A_1, int A_2);
+    private unsafe delegate void Morph_Func_Inner_Delegate(byte* Im, byte* Om, int w, int start, int end);
+    private unsafe delegate void Morph_Func_Border_Delegate(byte* Im, byte* Om, int w);
   }
 }
