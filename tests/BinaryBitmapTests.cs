@@ -78,11 +78,11 @@ namespace Snakes.Tests
         bitmap.SetBit(20, 5);
         bitmap.SetBit(41, 9);
         bitmap.CalcBoundingBox();
-        Assert.Equal(Rectangle.FromLTRB(1, 4, 7, 11), (Rectangle)bitmap.ForeGroundRectangle);
+        Assert.Equal(Rectangle.FromLTRB(1, 4, 7, 11), bitmap.ForeGroundRectangle);
 
         bitmap.Clear(1);
         bitmap.CalcBoundingBox();
-        Assert.Equal(Rectangle.FromLTRB(0, 0, 8, 16), (Rectangle)bitmap.ForeGroundRectangle);
+        Assert.Equal(Rectangle.FromLTRB(0, 0, 8, 16), bitmap.ForeGroundRectangle);
         bitmap.Unlock();
       }
     }

@@ -20,7 +20,7 @@ namespace Snakes.ImageHandling
       get { byte* result = (byte*)binaryBitmapData.Scan0.ToPointer(); GC.KeepAlive(this); return result; }
     }
     public int Stride { get { int result = binaryBitmapData.Stride; GC.KeepAlive(this); return result; } }
-    public ValueType ForeGroundRectangle { get { return foreGroundRectangle; } }
+    public Rectangle ForeGroundRectangle { get { return foreGroundRectangle; } }
 
 
     public unsafe BinaryBitmap(int width, int height)
