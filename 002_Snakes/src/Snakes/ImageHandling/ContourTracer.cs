@@ -27,8 +27,6 @@ namespace Snakes.ImageHandling
 
     public ContourTracer()
     {
-      unmodifiedRegion = null;
-      visitedRegion = null;
       innerContours = new ArrayList();
       outerContours = new ArrayList();
     }
@@ -233,8 +231,6 @@ namespace Snakes.ImageHandling
     {
       public Point Pixel;
       public int Delta;
-
-      public DirectionalPoint() { }
     }
   }
 }
