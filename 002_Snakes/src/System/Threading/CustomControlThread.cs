@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -53,11 +52,11 @@ namespace System.Threading
     }
 
     [SpecialName]
-    protected void raise_ExecutionStarted(object value0, EventArgs value1)
+    protected void raise_ExecutionStarted(object sender, EventArgs e)
     {
       EventHandler handlers;
       if((handlers = executionStartedHandlers) != null)
-        handlers(value0, value1);
+        handlers(sender, e);
     }
 
 
@@ -78,11 +77,11 @@ namespace System.Threading
     }
 
     [SpecialName]
-    protected void raise_ExecutionStopped(object value0, EventArgs value1)
+    protected void raise_ExecutionStopped(object sender, EventArgs e)
     {
       EventHandler handlers;
       if((handlers = executionStoppedHandlers) != null)
-        handlers(value0, value1);
+        handlers(sender, e);
     }
 
 
@@ -103,11 +102,11 @@ namespace System.Threading
     }
 
     [SpecialName]
-    protected void raise_OneExecutionComplete(object value0, EventArgs value1)
+    protected void raise_OneExecutionComplete(object sender, EventArgs e)
     {
       EventHandler handlers;
       if((handlers = oneExecutionCompleteHandlers) != null)
-        handlers(value0, value1);
+        handlers(sender, e);
     }
 
 
@@ -133,7 +132,7 @@ namespace System.Threading
       runMode = RunModeType.Once;
       notificationMode = NotificationModeType.Synchronous;
 
-      bool flag = false;
+      bool constructed = false;
 
       try
       {
@@ -150,12 +149,12 @@ namespace System.Threading
         GC.KeepAlive(this);
 
 
-        flag = true;
+        constructed = true;
       }
       finally
       {
         // If construction fails part way, the base control is disposed.
-        if(!flag)
+        if(!constructed)
           base.Dispose(true);
       }
     }
@@ -172,20 +171,16 @@ namespace System.Threading
 
       thread.Join();
 
-      ManualResetEvent eventHandler;
-      ManualResetEvent eventHandler1;
-      if((eventHandler = threadIdleEvent) != null)
-        eventHandler.Dispose();
-      if((eventHandler1 = threadKillEvent) != null)
-        eventHandler1.Dispose();
+      if(threadIdleEvent != null)
+        threadIdleEvent.Dispose();
+      if(threadKillEvent != null)
+        threadKillEvent.Dispose();
 
-      AutoResetEvent eventHandler2;
-      if((eventHandler2 = threadStartEvent) != null)
-        eventHandler2.Dispose();
+      if(threadStartEvent != null)
+        threadStartEvent.Dispose();
 
-      AutoResetEvent eventHandler3;
-      if((eventHandler3 = threadStopEvent) != null)
-        eventHandler3.Dispose();
+      if(threadStopEvent != null)
+        threadStopEvent.Dispose();
 
       GC.KeepAlive(this);
     }
@@ -229,7 +224,7 @@ namespace System.Threading
 
     private void ThreadProc()
     {
-      Trace.WriteLine(string.Format("Thread gestartet:  ID = {0},  Name = '{1}'", (object)thread.ManagedThreadId, (object)Name));
+      Trace.WriteLine(string.Format("Thread gestartet:  ID = {0},  Name = '{1}'", thread.ManagedThreadId, Name));
 
       WaitHandle[] waitHandles = new WaitHandle[2];
 
@@ -240,7 +235,7 @@ namespace System.Threading
       // once.
       if(WaitHandle.WaitAny(waitHandles) == 0)
       {
-        bool flag;
+        bool started;
 
         do
         {
@@ -290,12 +285,12 @@ namespace System.Threading
           }
           // The thread waits for the next start or for the kill signal. If both are signalled,
           // WaitAny returns the lowest index, so a pending start takes priority.
-          flag = WaitHandle.WaitAny(waitHandles) == 0;
+          started = WaitHandle.WaitAny(waitHandles) == 0;
         }
-        while(flag);
+        while(started);
       }
 
-      Trace.WriteLine(string.Format("Thread beendet:  ID = {0},  Name = '{1}'", (object)thread.ManagedThreadId, (object)Name));
+      Trace.WriteLine(string.Format("Thread beendet:  ID = {0},  Name = '{1}'", thread.ManagedThreadId, Name));
 
       GC.KeepAlive(this);
     }
@@ -306,9 +301,9 @@ namespace System.Threading
     /// shutdown throws.
     /// </summary>
     [HandleProcessCorruptedStateExceptions]
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected override void Dispose(bool disposing)
     {
-      if(A_0)
+      if(disposing)
         try
         {
           ShutdownThread();
