@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Management;
 
 namespace n2s
 {
@@ -656,7 +655,7 @@ namespace n2s
                     String value = cmdStrings[i].Trim();
                     value.Replace('_', ' ');
                     valuesList.Add(value);
-                    logger.Info(String.Format("{0}", value));
+                    logger.Info(value);
                     if (j < cmdCount - 1)
                         logger.Info(", ");
                     else
@@ -700,7 +699,7 @@ namespace n2s
                     // Underscores become spaces in the stored value. For example, "PWR_ON" is
                     // stored as "PWR ON".
                     valueArray[arrayIndex] = valueArray[arrayIndex].Replace('_', ' ');
-                    logger.Info(String.Format("{0}", valueArray[arrayIndex]));
+                    logger.Info(valueArray[arrayIndex]);
                     if (arrayIndex < cmdCount - 1)
                         logger.Info(", ");
                     else
@@ -807,7 +806,7 @@ namespace n2s
             // The logger must be assigned before setDefaults, which logs through it.
             this.logger = extlogger;
 
-            // Set the defualts...
+            // Set the defaults...
             setDefaults();
             // The command object is created with defaults whether or not the file exists. The file
             // never changes it here.
